@@ -7,79 +7,15 @@ using Prism.Ioc;
 using Prepare_v2.Views;
 using Prepare_v2.ViewModels;
 using Prism.DryIoc;
-using DryIoc;
-using APIServices;
 using Prepare_v2.Converters;
-using Prism.AppModel;
-using APIServices.Data_Base;
-using Prismotion;
 using Xamarin.Essentials;
 using Prepare_v2.Helpers;
-using Plugin.Connectivity;
-using Prepare_v2.Services.Implementations;
-using Prepare_v2.Services.Interfaces;
 using Prepare_v2.Services;
 
 namespace Prepare_v2
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class App : PrismApplication
     {
-        #region ---- Methods ----
-        protected override async void OnInitialized()
-        {
-            try
-            {
-                // InitializeComponent must run before navigation, so that the XAML resources used
-                // by the pages and templates already exist.
-                InitializeComponent();
-
-                // Any navigation failure is swallowed here, so the app can start without showing a
-                // page and without giving any sign of the error.
-                await NavigationService.NavigateAsync("MainMaster/NavigationPanel");
-            }
-            catch (Exception e)
-            {
-            }
-        }
-
-        protected override void RegisterTypes(IContainerRegistry containerRegistry)
-        {
-        
-            //Navigation
-            containerRegistry.RegisterForNavigation<AboutPage, AboutPageViewModel>();
-            containerRegistry.RegisterForNavigation<NavigationBarPage, NavigationBarViewModel>();
-            containerRegistry.RegisterForNavigation<StockAdjustmentItemsPage, StockAdjustmentItemsPageViewModel>();
-            containerRegistry.RegisterForNavigation<ItemListPage, ItemListPageViewModel>();
-            containerRegistry.RegisterForNavigation<PopupAmoutPage, PopupAmoutPageViewModel>();
-            containerRegistry.RegisterForNavigation<ProductListPage, ProductListPageViewModel>();
-            containerRegistry.RegisterForNavigation<NavigationPage>();
-            containerRegistry.RegisterForNavigation<ProductDetailPage, ProductDetailsPageViewModel>();
-            containerRegistry.RegisterForNavigation<OrderTicketsListPage, OrderTicketsListPageViewModel>();
-            containerRegistry.RegisterForNavigation<PrepareProductListPage, PrepareProductListPageViewModel>();
-            containerRegistry.RegisterForNavigation<PrepareProductByBarcodePopupPage, PrepareProductByBarcodePopupPageViewModel>();
-            containerRegistry.RegisterForNavigation<PreparationBarcodePopupPage, PreparationBarcodePopupPageViewModel>();
-            containerRegistry.RegisterForNavigation<BatchListPage, BatchListPageViewModel>();
-            containerRegistry.RegisterForNavigation<BluetoothPage, BluetoothPageViewModel>();
-            containerRegistry.RegisterForNavigation<PreparationPage, PreparationPageViewModel>();
-            containerRegistry.RegisterForNavigation<PreparationMasterDetailPage, PreparationMasterDetailPageViewModel>();
-            
-            containerRegistry.RegisterForNavigation<LoginPage, LoginPageViewModel>();
-            containerRegistry.RegisterForNavigation<SettingsPage, SettingsPageViewModel>();
-
-            //Services
-            containerRegistry.RegisterSingleton<IAPIServices, APIServicesImplementation>();
-            // This is a single instance created during registration and shared by every resolve,
-            // unlike LocationService, which is created anew for each resolve.
-            containerRegistry.RegisterInstance<ILoggingService>(new LoggingService());
-            containerRegistry.Register<ILocationService, LocationService>();
-
-            // The database object is registered as a singleton, so every consumer shares one
-            // instance.
-            containerRegistry.RegisterSingleton<sSQLiteDB>();
-        }
-        #endregion
-
         #region ---- Templates ----
         /// <summary>
         /// The factory builds a new grid and triggers for each realised cell, so no trigger or
@@ -186,6 +122,10 @@ namespace Prepare_v2
             });
         }
 
+        /// <summary>
+        /// Each label that needs a strikethrough must get its own trigger from this method. The
+        /// trigger applies when the bound flag at the given path matches "True".
+        /// </summary>
         private static DataTrigger CreateStrikethroughTrigger(string path)
         {
             // Matches only when the bound value equals "True"; a null TicketPost, or a path that

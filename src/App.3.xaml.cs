@@ -1,4 +1,3 @@
-using Prepare_v2.Services.Navigation;
 using Prepare_v2.Views;
 using Prism;
 using Prism.DryIoc;

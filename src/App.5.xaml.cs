@@ -1,36 +1,13 @@
-using Prepare_v2.Base.Services;
 using Prepare_v2.Helpers;
 using Prism;
 using Prism.DryIoc;
 using Prism.Ioc;
 using Prepare_v2.Services;
 using Prepare_v2.ViewModels;
-using Prepare_v2.ViewModels.Main;
 using Prepare_v2.Views;
 using Xamarin.Forms;
 using Xamarin.Forms.Shapes;
-using Prepare_v2.Policies.Polly;
-using Prepare_v2.Services.Account;
-using Plugin.Connectivity.Abstractions;
-using Plugin.Connectivity;
-using Prepare_v2.Services.Check;
-using Prepare_v2.Services.Notification;
-using Prepare_v2.Services.Exception;
-using Prepare_v2.ViewModels.PopUp;
 using System;
-using Prepare_v2.Enums;
-using Prepare_v2.Controls;
-using Prepare_v2.Models;
-using Prepare_v2.Services.StoreSpot;
-using Prepare_v2.Services.TaxType;
-using Prepare_v2.TableFieldsValidator;
-using Prepare_v2.Services.Tickets.UploadTicket;
-using Prepare_v2.Models.Client;
-using Prepare_v2.Services.Token;
-using Plugin.Settings.Abstractions;
-using Plugin.Settings;
-using Prepare_v2.Models.TicketPost;
-using Prepare_v2.Services.StoreSettings;
 
 namespace Prepare_v2
 {
@@ -42,81 +19,6 @@ namespace Prepare_v2
         /// built, the app resources must be loaded before any list shows a row.
         /// </summary>
         internal static DataTemplate TicketItemTemplate { get; } = new DataTemplate(CreateTicketItemView);
-
-        /// <summary>
-        /// The parameterless constructor passes a null platform initializer, so no
-        /// platform-specific registrations are added.
-        /// </summary>
-        public App() : this(null)
-        {
-        }
-
-        public App(IPlatformInitializer initializer) : base(initializer)
-        { }
-
-        /// <summary>
-        /// This method is async void, so nothing awaits it. An exception after the await is not
-        /// passed back to the caller.
-        /// </summary>
-        protected override async void OnInitialized()
-        {
-            // Localization is set up first so that any text resolved while the resources load
-            // already uses the chosen language.
-            LocalizationHelper.Instance.Init();
-            // Load resources before navigating, because the pages and the row template look up
-            // styles and colors such as "LabelTextColor" by key. Those lookups fail if the
-            // resources are not loaded yet.
-            InitializeComponent();
-            await NavigationService.NavigateAsync(nameof(SplashScreen));
-
-            var x =  CrossSettings.Current;
-        }
-
-        protected override void RegisterTypes(IContainerRegistry containerRegistry)
-        {
-            // Register Views for navigation
-            containerRegistry.RegisterForNavigation<NavigationPage>();
-            containerRegistry.RegisterForNavigation<SplashScreen, SplashScreenViewModel>();
-            containerRegistry.RegisterForNavigation<Login, LoginViewModel>();
-            containerRegistry.RegisterForNavigation<SelectStoreSpot, SelectStoreSpotViewModel>();
-            containerRegistry.RegisterForNavigation<Main, MainViewModel>();
-            containerRegistry.RegisterForNavigation<OrderListview, OrderListviewViewModel>();
-            containerRegistry.RegisterForNavigation<PrefrencesListView, PrefrencesListViewViewModel>();
-            containerRegistry.RegisterForNavigation<ProccessedTicket, ProccessedTicketViewModel>();
-            containerRegistry.RegisterForNavigation<EditTicket, EditTicketViewModel>();
-            containerRegistry.RegisterForNavigation<LoadingView, LoadingViewModel>();
-            containerRegistry.RegisterForNavigation<InfoPopUp, InfoPopUpViewModel>();
-            containerRegistry.RegisterForNavigation<Setting, SettingViewModel>();
-            containerRegistry.RegisterForNavigation<Reports, ReportsViewModel>();
-
-            // Register Services
-            containerRegistry.RegisterSingleton<IConnectivity>(() => CrossConnectivity.Current);
-            containerRegistry.RegisterSingleton<ILocalStorageService, LocalStorageService>();
-            containerRegistry.RegisterSingleton<IPollyPolicy, PollyPolicy>();
-            containerRegistry.RegisterSingleton<IStoreSpotsService, StoreSpotsService>();
-            containerRegistry.RegisterSingleton<IAuthenticationService, AuthenticationService>();
-            containerRegistry.RegisterSingleton<ICheckService, CheckService>();
-            containerRegistry.RegisterSingleton<INotificationService, NotificationService>();
-            containerRegistry.RegisterSingleton<IErrorNotificationService, ErrorNotificationService>();
-            containerRegistry.RegisterSingleton<IDeviceStorageService, DeviceStorageService>();
-            containerRegistry.RegisterSingleton<ITaxTypeService, TaxTypeService>();
-            containerRegistry.RegisterSingleton<IDataInvalidValidator, TableFieldsValidator.TableFieldsValidator>();
-            containerRegistry.RegisterSingleton<IPreferenceTicket, PreferenceVolleyBody>();
-            containerRegistry.RegisterSingleton<IUploadTicketService, UploadTicketService>();
-            containerRegistry.RegisterSingleton<IClient, Client>();
-            // Settings resolve to the plugin's shared CrossSettings instance, not to a new object
-            // created by the container.
-            containerRegistry.RegisterSingleton<ISettings>(() => CrossSettings.Current);
-            containerRegistry.RegisterSingleton<IErrorLogger, ErrorLogger>();
-            containerRegistry.RegisterSingleton<ITokenService, TokenService>();
-            containerRegistry.RegisterSingleton<IExceptionHandler, ExceptionHandler>();
-            containerRegistry.RegisterSingleton<ITicketPost, TicketPost>();
-            containerRegistry.RegisterSingleton<VolleyBodyService>();
-            containerRegistry.RegisterSingleton<IDeletedTicketListService, DeletedTicketListService>();
-            containerRegistry.RegisterSingleton<IStoreSettingsService, StoreSettingsService>();
-            containerRegistry.RegisterForNavigation<ProccessedTicketListView, ProcessedTicketListViewModel>();
-
-        }
 
         // Row of a ticket list: bullet, name, quantity, preferences and comment
         private static object CreateTicketItemView()
@@ -224,17 +126,6 @@ namespace Prepare_v2
             grid.Children.Add(commentLabel, 1, 2);
 
             return grid;
-        }
-
-        /// <summary>
-        /// Each label that needs a strikethrough must get its own trigger from this method. The
-        /// trigger applies when the bound flag at the given path matches "True".
-        /// </summary>
-        private static DataTrigger CreateStrikethroughTrigger(string path)
-        {
-            var trigger = new DataTrigger(typeof(Label)) { Binding = new Binding(path), Value = "True" };
-            trigger.Setters.Add(new Setter { Property = Label.TextDecorationsProperty, Value = TextDecorations.Strikethrough });
-            return trigger;
         }
     }
 }

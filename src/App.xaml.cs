@@ -1,95 +1,61 @@
 using System;
-using Essential;
+using Prism;
 using Prism.DryIoc;
 using Prism.Ioc;
 using Prepare_v2.ViewModels;
 using Prepare_v2.Services;
 using Prepare_v2.Views;
 using Newtonsoft.Json;
-using Polly;
-using Prepare_v2.Controllers;
-using Plugin.Connectivity;
 using Xamarin.Forms;
-using Essential.Settings;
-using Prepare_v2.Extensions;
-using Prepare_v2.Models;
-using Prepare_v2.ViewModels.Base;
-using Prepare_v2.Views.Manage;
-using Prepare_v2.Views.Orders;
+using Prepare_v2.Helpers;
+using Prepare_v2.Interfaces;
+using Prepare_v2.Dialogs;
 
 namespace Prepare_v2
 {
 	public partial class App : PrismApplication {
 
+		/// <summary>
+		/// The demo server: the KDS server stand-in that the README starts on this machine.
+		/// </summary>
+		public const string DemoUrl = "localhost";
+		public const string DemoPort = "5080";
+
+		/// <summary>
+		/// The parameterless constructor passes a null platform initializer, so no
+		/// platform-specific registrations are added.
+		/// </summary>
 		public App() : this(null) { }
 		public App(IPlatformInitializer initializer) : base(initializer) { }
 
 		/// <summary>
 		/// Prism runs this once after the container is ready; the resource dictionary must be
-		/// loaded before any navigation, since pages use the OrderTicketItems template and
+		/// loaded before any navigation, since pages use the card templates and
 		/// intToBool converter.
+		/// This method is async void, so nothing awaits it. An exception after the await is not
+		/// passed back to the caller.
 		/// </summary>
 		protected override async void OnInitialized()
 		{
+			// Load resources before navigating, because the pages and the row template look up
+			// styles and colors such as "LabelTextColor" by key. Those lookups fail if the
+			// resources are not loaded yet.
 			InitializeComponent();
-			InitNavigation();
-		}
-
-		private async void InitNavigation()
-		{
-			try
-			{
-				NavigationParameters PAR = new NavigationParameters();
-				if (SettingsService.LoginObject == null)
-				{
-					PAR.Add("NavigationMode", "New");
-					await NavigationService.NavigateAsync("/LogInPage", PAR);
-				}
-				else
-				{
-					Barrel.ApplicationId = Client.Config.BarrelId;
-					Barrel.IsolationId = Client.AppName;
-
-					// Without a reachable host the server date is never checked and navigation
-					// goes inside a NavigationPage.
-					if (await CrossConnectivity.Current.IsRemoteReachable("google.com"))
-					{
-						var DateResult = await this.TryExecuteAsync(PolicyFactory.GetAsyncRetryPolicy<ApiHttpException>(), () => Client.GetServerDateTime());
-						// After the retry policy gives up, only an alert is shown and no page is
-						// navigated to.
-						if (!DateResult.IsSuccess)
-							await DialogService.DisplayAlertAsync("", AppResources.ERROR_CONNECTION, AppResources.OK);
-						else
-						{
-							// A server date earlier than the device's local date sends the login
-							// page "Reset" instead of "New"; equal or later dates keep "New".
-							if (DateResult.Result.date.Date < DateTime.Now.Date)
-							{
-								PAR.Add("NavigationMode", "Reset");
-								await NavigationService.NavigateAsync("/LogInPage", PAR);
-							}
-							else
-							{
-								PAR.Add("NavigationMode", "New");
-								await NavigationService.NavigateAsync("/LogInPage", PAR);
-							}
-						}
-					}
-					else
-					{
-						PAR.Add("NavigationMode", "New");
-						await NavigationService.NavigateAsync("/NavigationPage/LogInPage", PAR);
-					}
-				}
-			}
-			catch (Exception ex)
-			{
-				await DialogService.DisplayAlertAsync("", ex.Message, "OK");
-			}
+			await NavigationService.NavigateAsync("NavigationPage/MainView");
 		}
 
 		protected override void RegisterTypes(IContainerRegistry containerRegistry)
 		{
+			// Register Views for navigation
+			containerRegistry.RegisterForNavigation<NavigationPage>();
+			containerRegistry.RegisterForNavigation<MainView, MainViewModel>();
+			containerRegistry.RegisterDialog<SettingsDialog, SettingsDialogViewModel>();
+			containerRegistry.RegisterDialog<OrderItemsDialog, OrderItemsDialogViewModel>();
+
+			// Register Services
+			containerRegistry.RegisterSingleton<IGenericRepository, GenericRepository>();
+			containerRegistry.RegisterSingleton<IService, Service>();
+			containerRegistry.RegisterSingleton<CacheData>();
 		}
 	}
 }
