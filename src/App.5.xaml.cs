@@ -8,6 +8,7 @@ using Prepare_v2.Views;
 using Xamarin.Forms;
 using Xamarin.Forms.Shapes;
 using System;
+using Prepare_v2.Controls;
 
 namespace Prepare_v2
 {
