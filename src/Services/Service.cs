@@ -36,10 +36,9 @@ namespace Prepare_v2.Services
             var now = DateTime.Now;
             var since = myTime == null ? "" : "?since=" + Uri.EscapeDataString(myTime.Value.ToString("o"));
             var response = await Send(url => _repository.GetAsync<ObservableCollection<KDSTicket>>(url + $"api/posts/{kdsCode}/tickets{since}"));
-            if (response?.IsSuccess != true)
-                return null;
-            _cacheData.LastTicketRefresh = now;
-            return response.Data;
+            if (response?.IsSuccess == true)
+                _cacheData.LastTicketRefresh = now;
+            return response?.Data;
         }
 
         public async Task<bool> PrintingPostExist(string kdscode)

@@ -490,7 +490,7 @@ namespace Prepare_v2.ViewModels
                                         order.TicketPost.Done = false;
                                     }
 
-                                    Device.BeginInvokeOnMainThread(() => Tickets.Insert(0, ticket));
+                                    Device.BeginInvokeOnMainThread(() => { Tickets.Insert(0, ticket); RefreshTotalQuantityTicketItems(); RefreshTotalOrders(Tickets); });
                                     RefreshTotalQuantityTicketItems();
                                     RefreshTotalOrders(Tickets);
                                 }
