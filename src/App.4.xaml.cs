@@ -28,14 +28,18 @@ namespace Prepare_v2
         /// </summary>
         protected override async void OnInitialized()
         {
+            // InitializeComponent must run before navigation, so that the XAML resources used
+            // by the pages and templates already exist.
+            // Must run before navigating, since the pages' templates look up the intToBool
+            // converter and OrderTicketWaitingRow from the resources this loads.
+            InitializeComponent();
+            InitNavigation();
+        }
+
+        private async void InitNavigation()
+        {
             try
             {
-                // InitializeComponent must run before navigation, so that the XAML resources used
-                // by the pages and templates already exist.
-                // Must run before navigating, since the pages' templates look up the intToBool
-                // converter and OrderTicketWaitingRow from the resources this loads.
-                InitializeComponent();
-
                 // Any navigation failure is swallowed here, so the app can start without showing a
                 // page and without giving any sign of the error.
                 await NavigationService.NavigateAsync("NavigationPage/MainView");
@@ -47,16 +51,18 @@ namespace Prepare_v2
 
         protected override void RegisterTypes(Prism.Ioc.IContainerRegistry containerRegistry)
         {
-            /* ViewModels */
+            //Navigation
             // Register Views for navigation
             // Each page is paired with its view model here, and a page must be registered before
             // NavigateAsync can reach its route name.
             containerRegistry.RegisterForNavigation<NavigationPage>();
+            /* ViewModels */
             containerRegistry.RegisterForNavigation<MainView, MainViewModel>();
             containerRegistry.RegisterDialog<SettingsDialog, SettingsDialogViewModel>();
             containerRegistry.RegisterDialog<OrderItemsDialog, OrderItemsDialogViewModel>();
 
             /* Core */
+            //Services
             // Register Services
             containerRegistry.RegisterSingleton<IGenericRepository, GenericRepository>();
             containerRegistry.RegisterSingleton<IService, Service>();

@@ -490,9 +490,11 @@ namespace Prepare_v2.ViewModels
                                         order.TicketPost.Done = false;
                                     }
 
-                                    Device.BeginInvokeOnMainThread(() => { Tickets.Insert(0, ticket); RefreshTotalQuantityTicketItems(); RefreshTotalOrders(Tickets); });
+                                    Device.BeginInvokeOnMainThread(() => Tickets.Insert(0, ticket));
                                     RefreshTotalQuantityTicketItems();
                                     RefreshTotalOrders(Tickets);
+                                    // The insert above is queued, so the title is counted again after it.
+                                    Device.BeginInvokeOnMainThread(() => RefreshTotalOrders(Tickets));
                                 }
                                 else
                                     throw new System.Exception("Can't undo ticket");
