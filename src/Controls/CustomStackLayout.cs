@@ -11,23 +11,19 @@ namespace Prepare_v2.Controls
             typeof(CustomStackLayout));
 
         /// <summary>
-        /// The setter stores to a field, not the bindable property, so SetValue or a binding to
-        /// ShowMoreButtonProperty never reaches this value.
+        /// Stored in ShowMoreButtonProperty, so SetValue or a binding to it reaches this value.
         /// </summary>
         public bool ShowMoreButton
         {
             get
             {
-                return _showMoreButton;
+                return (bool)GetValue(ShowMoreButtonProperty);
             }
             set
             {
-                _showMoreButton = value;
-                OnPropertyChanged("ShowMoreButton");
+                SetValue(ShowMoreButtonProperty, value);
             }
         }
-
-        private bool _showMoreButton;
 
         public double ItemsHeight;
 
@@ -47,11 +43,13 @@ namespace Prepare_v2.Controls
             Frame frame = (Frame)grid.Parent;
 
             // Once the layout grows to within 145 of the card frame's height the flag is raised;
-            // nothing here ever clears it, so shrinking later keeps the button shown.
+            // shrinking below that clears it again.
             if (sl.Height >= frame.Height - 145)
             {
                 ShowMoreButton = true;
-            }                
+            }
+            else
+                ShowMoreButton = false;
         }
     }
 }

@@ -33,6 +33,7 @@ namespace Prepare_v2.ViewModels
         public Timer refreshTimer;
         bool isInitialize = false;
         bool refreshTotalQuantity = false;
+        bool isRefreshing = false;
         public CancellationTokenSource connectionCancellationToken;
         bool settingsTapped = false;
 
@@ -183,7 +184,8 @@ namespace Prepare_v2.ViewModels
             else
                 refreshTimer.Interval = 5000;
 
-            refreshTimer.Elapsed += RefreshTimer_Elapsed;
+            // Ticks run on the main thread, where the bound list and Done/Undo change too.
+            refreshTimer.Elapsed += (s, e) => Device.BeginInvokeOnMainThread(() => RefreshTimer_Elapsed(s, e));
         }
 
         private async void PressDone(object sender)
@@ -215,7 +217,8 @@ namespace Prepare_v2.ViewModels
                                 await KitchenDone(ticket);
                             else if (getValue == 2)
                                 await CounterDone(ticket);
-                            RefreshTotalQuantityTicketItems();
+                            // The card leaves the list in a queued call, so the totals are counted after it.
+                            Device.BeginInvokeOnMainThread(RefreshTotalQuantityTicketItems);
                         }
                         else
                             await UndoFromDoneMode(ticket);
@@ -491,10 +494,12 @@ namespace Prepare_v2.ViewModels
                                     }
 
                                     Device.BeginInvokeOnMainThread(() => Tickets.Insert(0, ticket));
-                                    RefreshTotalQuantityTicketItems();
-                                    RefreshTotalOrders(Tickets);
-                                    // The insert above is queued, so the title is counted again after it.
-                                    Device.BeginInvokeOnMainThread(() => RefreshTotalOrders(Tickets));
+                                    // The insert above is queued, so the totals and the title are counted after it.
+                                    Device.BeginInvokeOnMainThread(() =>
+                                    {
+                                        RefreshTotalQuantityTicketItems();
+                                        RefreshTotalOrders(Tickets);
+                                    });
                                 }
                                 else
                                     throw new System.Exception("Can't undo ticket");
@@ -536,9 +541,10 @@ namespace Prepare_v2.ViewModels
         {
             // A tick is skipped while a Done or Undo is running, while the done list shows, or
             // after a connection loss. This keeps a refresh from racing a local change.
-            if (Tickets != null && !IsBusy && !IsDoneMode && _cacheData.ConnectionExist)
+            // It is skipped too while the previous refresh is still running.
+            if (Tickets != null && !IsBusy && !IsDoneMode && _cacheData.ConnectionExist && !isRefreshing)
             {
-
+                isRefreshing = true;
                 await RefreshTickets();
 
 
@@ -562,6 +568,7 @@ namespace Prepare_v2.ViewModels
                     }
                 }
                 refreshTotalQuantity = false;
+                isRefreshing = false;
             }
 
 

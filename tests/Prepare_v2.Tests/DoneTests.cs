@@ -13,6 +13,7 @@ namespace Prepare_v2.Tests
             run.Do("tap", "[Done]");
             run.Wait("== Tickets: 3 ==");
             Assert.DoesNotContain("\"2 x Burger\"", run.Screen);
+            run.Wait(_ => run.Vm.Tickets[0].OrderTicketItems[0].TotalQuantity == 2);
             Assert.True((bool)run.Item(7, 1001)["OtherTicketPosts"][0]["Done"]);
             Assert.False((bool)run.Item(7, 1004)["OtherTicketPosts"][0]["Done"]);
         }
@@ -41,6 +42,7 @@ namespace Prepare_v2.Tests
             run.Wait("== Tickets: 4 ==");
             Assert.Equal(1001, run.Vm.Tickets[0].FirstOrderTicketItem.Ticket_item_id);
             Assert.False((bool)run.Item(6, 1001)["TicketPost"]["Done"]);
+            run.Wait(_ => run.Vm.Tickets[0].OrderTicketItems[0].TotalQuantity == 3 && run.Vm.Tickets[1].OrderTicketItems[0].TotalQuantity == 4);
         }
 
         [Fact]

@@ -39,8 +39,11 @@ namespace Prepare_v2.Tests
         public void RefreshAddsNewTicketsAndUpdatesItems()
         {
             using var run = new AppRun(refresh: "1");
+            var onMainThread = true;
+            run.Vm.Tickets.CollectionChanged += (s, e) => onMainThread &= Host.Forms.OnLoop;
             run.PostTicket(NewTicket + "{\"Ticket_items_size_id\":11,\"Ticket_items_size_id_foreign\":1,\"Name\":\"Burger\",\"Quantity\":1,\"Posts\":[6,7]}]}");
             run.Wait("== Tickets: 5 ==");
+            Assert.True(onMainThread);
             Assert.Equal(20, run.Vm.Tickets.Last().OrderTicket.AA);
             var fries = run.Vm.Tickets[0].OrderTicketItems[1];
             run.PostTicket("{\"Ticket_id\":101,\"Items\":[{\"Ticket_item_id\":1002,\"Quantity\":5}]}");
