@@ -7,9 +7,11 @@ using Prepare_v2.Services;
 using Prepare_v2.Views;
 using Newtonsoft.Json;
 using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
 
 namespace Prepare_v2
 {
+	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class App : PrismApplication {
 
 		/// <summary>
