@@ -19,13 +19,13 @@ namespace Prepare_v2.Model
         /// <summary>
         /// Whole minutes since the ticket started.
         /// </summary>
-        public int GetKitchenTypeMinites => (int)(DateTime.Now - OrderTicket.Start_time.ToLocalTime()).TotalMinutes;
+        public int GetKitchenTypeMinutes => (int)(DateTime.Now - OrderTicket.Start_time.ToLocalTime()).TotalMinutes;
 
-        public Color GetHeaderColor => AllItemsDone ? Color.Gray : GetKitchenTypeMinites < OrderTicket.Kitchen_type_minutes ? Color.Green : Color.Red;
+        public Color GetHeaderColor => AllItemsDone ? Color.Gray : GetKitchenTypeMinutes < OrderTicket.Kitchen_type_minutes ? Color.Green : Color.Red;
 
         public void RefreshGetHeaderColor()
         {
-            RaisePropertyChanged(nameof(GetKitchenTypeMinites));
+            RaisePropertyChanged(nameof(GetKitchenTypeMinutes));
             RaisePropertyChanged(nameof(GetHeaderColor));
         }
     }

@@ -50,7 +50,7 @@ namespace Prepare_v2.ViewModels
         private ObservableCollection<KDSTicket> _tickets;
         private Color _backgroundColorTheme;
         private Color _TextColor;
-        private int _templateOriantation;
+        private int _templateOrientation;
         private bool _isDoneMode;
         object _selectedItems;
 
@@ -98,10 +98,10 @@ namespace Prepare_v2.ViewModels
             set => SetProperty(ref _TextColor, value);
         }
 
-        public int TemplateOriantation
+        public int TemplateOrientation
         {
-            get => _templateOriantation;
-            set => SetProperty(ref _templateOriantation, value);
+            get => _templateOrientation;
+            set => SetProperty(ref _templateOrientation, value);
         }
 
         public bool IsDoneMode
@@ -111,7 +111,7 @@ namespace Prepare_v2.ViewModels
             {
                 SetProperty(ref _isDoneMode, value);
                 // Every assignment runs the list swap, even when the value is unchanged.
-                // InitiliazeTickets relies on isInitialize to make its IsDoneMode = false
+                // InitializeTickets relies on isInitialize to make its IsDoneMode = false
                 // harmless.
                 DoneTickets(value);
                 RaisePropertyChanged("BulletVisibility");
@@ -682,7 +682,7 @@ namespace Prepare_v2.ViewModels
                 connectionCancellationToken = new CancellationTokenSource();
 
                 if (await _service.ConnectionExist(connectionCancellationToken.Token))
-                    await InitiliazeTickets();
+                    await InitializeTickets();
                 else
                 {
                     // A cancelled check means settings are already open, so no second alert is
@@ -703,7 +703,7 @@ namespace Prepare_v2.ViewModels
             finally { IsBusy = false; }
         }
 
-        private async Task InitiliazeTickets()
+        private async Task InitializeTickets()
         {
             isInitialize = true;
             try
@@ -878,7 +878,7 @@ namespace Prepare_v2.ViewModels
                         // The settings are reloaded only after a save. Closing without saving
                         // leaves the timer stopped.
                         if (save)
-                            await InitiliazeTickets();
+                            await InitializeTickets();
 
                     });
                 }

@@ -91,11 +91,11 @@ namespace Prepare_v2.Views
                 // which the page's DataTrigger maps to VerticalTapPage.
                 if (width > height)
                 {
-                    ((MainViewModel)BindingContext).TemplateOriantation = 2;
+                    ((MainViewModel)BindingContext).TemplateOrientation = 2;
                 }
                 else
                 {
-                    ((MainViewModel)BindingContext).TemplateOriantation = 1;
+                    ((MainViewModel)BindingContext).TemplateOrientation = 1;
                 }
 
             }

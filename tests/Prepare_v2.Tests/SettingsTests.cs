@@ -42,10 +42,10 @@ namespace Prepare_v2.Tests
             using var run = new AppRun();
             bool Shows<T>() => Forms.Invoke(() => run.Phone.Page.LogicalChildren.OfType<T>().Any());
             run.Do("size 600 800");
-            run.Wait(_ => run.Vm.TemplateOriantation == 1 && Shows<VerticalTapPage>());
+            run.Wait(_ => run.Vm.TemplateOrientation == 1 && Shows<VerticalTapPage>());
             Assert.Contains("\"2 x Burger\"", run.Screen);
             run.Do("size 800 600");
-            run.Wait(_ => run.Vm.TemplateOriantation == 2 && Shows<HorizontalTapPage>());
+            run.Wait(_ => run.Vm.TemplateOrientation == 2 && Shows<HorizontalTapPage>());
             Assert.Contains("\"2 x Burger\"", run.Screen);
         }
 
