@@ -375,10 +375,10 @@ namespace Prepare_v2.ViewModels
                 // are all done, plus items with no other posts. Done and canceled items also pass
                 // this filter. So when every item qualifies, the whole ticket goes to the server,
                 // including items already done.
-                var unselectablItems = ticket.OrderTicketItems.Where(x => (x.OtherTicketPosts.All(z => z.Done) && x.OtherTicketPosts.Any() || !x.OtherTicketPosts.Any()));
-                if (unselectablItems.Count() == ticket.OrderTicketItems.Count())
+                var readyItems = ticket.OrderTicketItems.Where(x => (x.OtherTicketPosts.All(z => z.Done) && x.OtherTicketPosts.Any() || !x.OtherTicketPosts.Any()));
+                if (readyItems.Count() == ticket.OrderTicketItems.Count())
                 {
-                    await CounterDoneInner(ticket, unselectablItems);
+                    await CounterDoneInner(ticket, readyItems);
                     return;
                 }
                 // Nothing is selected and some items still wait on other posts, so every open item
@@ -389,8 +389,8 @@ namespace Prepare_v2.ViewModels
             // Answering No returns before anything is sent.
             if (bool.Parse(Helpers.Settings.DeliveryDone))
             {
-                var nonDone = selected_order_items.Where(x => (x.OtherTicketPosts.All(z => z.Done) && x.OtherTicketPosts.Any()) || !x.OtherTicketPosts.Any());
-                if (selected_order_items.Count() != nonDone.Count())
+                var readySelectedItems = selected_order_items.Where(x => (x.OtherTicketPosts.All(z => z.Done) && x.OtherTicketPosts.Any()) || !x.OtherTicketPosts.Any());
+                if (selected_order_items.Count() != readySelectedItems.Count())
                 {
                     if (!await _pageDialogService.DisplayAlertAsync("Prepare",
                     _cacheData.DeliverNotDoneMessage,
