@@ -21,9 +21,9 @@ namespace KdsServer
         public List<int> Posts { get; set; } = new();
         public List<int> Done { get; set; } = new();
         public int Round { get; set; } = 1;
-        public Dictionary<int, TicketPost> St = new();
+        public Dictionary<int, TicketPost> PostStatus = new();
         public DateTime Changed;
-        public int By;
+        public int ChangedBy;
     }
 
     public class Ticket
@@ -71,10 +71,10 @@ namespace KdsServer
                     if (Find(code) == null)
                         return Results.NotFound();
                     foreach (var i in db.Tickets.SelectMany(t => t.Items))
-                        if (body.Ticket_item_ids.Contains(i.Ticket_item_id.Value) && i.St.TryGetValue(code, out var s))
+                        if (body.Ticket_item_ids.Contains(i.Ticket_item_id.Value) && i.PostStatus.TryGetValue(code, out var s))
                         {
                             s.Done = done;
-                            (i.Changed, i.By) = (DateTime.UtcNow, code);
+                            (i.Changed, i.ChangedBy) = (DateTime.UtcNow, code);
                         }
                     return Results.Ok(true);
                 }
@@ -92,8 +92,8 @@ namespace KdsServer
                         : DateTime.Parse(since.Replace(' ', '+'), CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind).ToUniversalTime();
                     var cards = new List<object>();
                     foreach (var t in db.Tickets)
-                        foreach (var g in t.Items.Where(i => i.St.ContainsKey(code)).GroupBy(i => p.Kds_type == 1 ? i.Round : 0))
-                            if (after == null ? g.Any(i => !i.St[code].Done && !i.St[code].Canceled) : g.Any(i => i.Changed > after && i.By != code))
+                        foreach (var g in t.Items.Where(i => i.PostStatus.ContainsKey(code)).GroupBy(i => p.Kds_type == 1 ? i.Round : 0))
+                            if (after == null ? g.Any(i => !i.PostStatus[code].Done && !i.PostStatus[code].Canceled) : g.Any(i => i.Changed > after && i.ChangedBy != code))
                                 cards.Add(Card(t, g, code));
                     return Results.Ok(cards);
                 }
@@ -129,9 +129,9 @@ namespace KdsServer
                         if (i.Quantity != 0)
                             e.Quantity = i.Quantity;
                         e.Comment = i.Comment ?? e.Comment;
-                        foreach (var s in e.St.Values)
+                        foreach (var s in e.PostStatus.Values)
                             s.Canceled |= i.Canceled;
-                        (e.Changed, e.By) = (DateTime.UtcNow, 0);
+                        (e.Changed, e.ChangedBy) = (DateTime.UtcNow, 0);
                     }
                     return Results.Created($"api/tickets/{t.Ticket_id}", t.Ticket_id);
                 }
@@ -143,8 +143,8 @@ namespace KdsServer
         {
             i.Preferences ??= new();
             foreach (var code in i.Posts)
-                i.St[code] = new TicketPost { Done = i.Done.Contains(code), Canceled = i.Canceled };
-            (i.Changed, i.By) = (changed.ToUniversalTime(), 0);
+                i.PostStatus[code] = new TicketPost { Done = i.Done.Contains(code), Canceled = i.Canceled };
+            (i.Changed, i.ChangedBy) = (changed.ToUniversalTime(), 0);
         }
 
         static object Card(Ticket t, IEnumerable<Item> items, int code) => new
@@ -153,8 +153,8 @@ namespace KdsServer
             OrderTicketItems = items.Select(i => new
             {
                 i.Ticket_item_id, i.Ticket_items_size_id, i.Ticket_items_size_id_foreign, i.Name, i.Quantity, i.Comment, i.Preferences,
-                TicketPost = i.St[code],
-                OtherTicketPosts = i.St.Where(s => s.Key != code).Select(s => s.Value)
+                TicketPost = i.PostStatus[code],
+                OtherTicketPosts = i.PostStatus.Where(s => s.Key != code).Select(s => s.Value)
             })
         };
     }
