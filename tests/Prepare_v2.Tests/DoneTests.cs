@@ -1,4 +1,4 @@
-// Done, Undo, LogBook and Show more (jobs 4-8), with the counter rules and the error path they rest on.
+// Done, Undo, LogBook and Show more, with the counter rules and the error path they rest on.
 using System.Linq;
 using Xunit;
 

@@ -1,4 +1,4 @@
-// Settings dialog, connection banner, orientation and the start's error paths (jobs 9-12).
+// Settings dialog, connection banner, orientation and the start's error paths.
 using System.Linq;
 using Host;
 using Prepare_v2.Helpers;

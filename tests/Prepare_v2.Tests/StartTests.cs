@@ -1,4 +1,4 @@
-// Start, cards and refresh (jobs 1-3), with the rules they rest on.
+// Start, cards and refresh, with the rules they rest on.
 using System;
 using System.Linq;
 using Prepare_v2.Model;
