@@ -472,9 +472,9 @@ namespace Prepare_v2.ViewModels
                 // Without internet access Undo does nothing and shows no message.
                 if (Connectivity.NetworkAccess == NetworkAccess.Internet)
                 {
-                    if (int.TryParse(Helpers.Settings.KdsType, out int app))
+                    if (int.TryParse(Helpers.Settings.KdsType, out int kdsType))
                     {
-                        if (_cacheData.ConnectionExist && app > 0 && !IsDoneMode)
+                        if (_cacheData.ConnectionExist && kdsType > 0 && !IsDoneMode)
                         {
                             // Takes the last ticket in DoneTickets. Add appends, so this is the
                             // most recently done one unless done mode has rebuilt the list.
