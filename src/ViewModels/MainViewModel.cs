@@ -122,7 +122,7 @@ namespace Prepare_v2.ViewModels
         /// Bullets only show in counter mode (KdsType 2) outside the done list. A KdsType that is
         /// not a number makes Convert.ToInt32 throw here.
         /// </summary>
-        public bool BulletVisibility => !IsDoneMode && Convert.ToInt32(Helpers.Settings.KdsType) == 2 ? true : false;
+        public bool BulletVisibility => !IsDoneMode && Convert.ToInt32(Helpers.Settings.KdsType) == 2;
         public object SelectedItems
         {
             get => _selectedItems;
@@ -231,7 +231,7 @@ namespace Prepare_v2.ViewModels
                     else if (!_cacheData.ConnectionExist)
                     {
                         Device.BeginInvokeOnMainThread(async () =>
-                              await _pageDialogService.DisplayAlertAsync("Prepare", _cacheData.NoConnectionServer.ToString(), "OK"));
+                              await _pageDialogService.DisplayAlertAsync("Prepare", _cacheData.NoConnectionServer, "OK"));
 
                     }
                 }
@@ -586,7 +586,7 @@ namespace Prepare_v2.ViewModels
                 _cacheData.ConnectionExist = false;
                 Device.BeginInvokeOnMainThread(async () =>
                 {
-                    await _pageDialogService.DisplayAlertAsync("Prepare", _cacheData.NoConnectionServer.ToString(), "OK");
+                    await _pageDialogService.DisplayAlertAsync("Prepare", _cacheData.NoConnectionServer, "OK");
                     ShowSettings();
                 });
 
