@@ -832,12 +832,11 @@ namespace Prepare_v2.ViewModels
                     DoneButtonLabel = "Undone";
                     refreshTimer.Stop();
                     //Save the current list as the Undone list
-                    var tic = _cacheData.UnDoneTickets;
                     // The open list must be copied into UnDoneTickets before Tickets is replaced,
                     // or it is lost. The cache list object stays the same, and only its contents
                     // change.
-                    tic.Clear();
-                    tic.AddRange(Tickets);
+                    _cacheData.UnDoneTickets.Clear();
+                    _cacheData.UnDoneTickets.AddRange(Tickets);
                     //Set Done list  to show in List
                     Tickets = new ObservableCollection<KDSTicket>(_cacheData.DoneTickets);
                     Title = string.Format("Tickets: {0}", Tickets.Count);
@@ -848,11 +847,10 @@ namespace Prepare_v2.ViewModels
                     DoneButtonLabel = "Done";
 
                     //Save Done and set list to the Undone List (Reset Undone list)
-                    var tic = _cacheData.DoneTickets;
                     // Whatever is still in the done view becomes the new DoneTickets. Tickets
                     // undone in that view (see UndoFromDoneMode) are dropped this way.
-                    tic.Clear();
-                    tic.AddRange(Tickets);
+                    _cacheData.DoneTickets.Clear();
+                    _cacheData.DoneTickets.AddRange(Tickets);
                     Tickets = new ObservableCollection<KDSTicket>(_cacheData.UnDoneTickets);
                     Title = string.Format("Tickets: {0}", Tickets.Count);
 
