@@ -14,7 +14,7 @@ namespace Prepare_v2.Interfaces
         /// </summary>
         Task<bool> ConnectionExist(CancellationToken cancellationToken);
 
-        Task<ObservableCollection<KDSTicket>> GetKDSTickets(string kdsCode, DateTime? myTime);
+        Task<ObservableCollection<KDSTicket>> GetKDSTickets(string kdsCode, DateTime? lastRefresh);
 
         Task<bool> PrintingPostExist(string kdscode);
 

@@ -31,10 +31,10 @@ namespace Prepare_v2.Services
         public async Task<bool> ConnectionExist(CancellationToken cancellationToken)
             => (await Send(url => _repository.GetAsyncCanc<object>(url + "api/connection", cancellationToken)))?.IsSuccess == true;
 
-        public async Task<ObservableCollection<KDSTicket>> GetKDSTickets(string kdsCode, DateTime? myTime)
+        public async Task<ObservableCollection<KDSTicket>> GetKDSTickets(string kdsCode, DateTime? lastRefresh)
         {
             var now = DateTime.Now;
-            var since = myTime == null ? "" : "?since=" + Uri.EscapeDataString(myTime.Value.ToString("o"));
+            var since = lastRefresh == null ? "" : "?since=" + Uri.EscapeDataString(lastRefresh.Value.ToString("o"));
             var response = await Send(url => _repository.GetAsync<ObservableCollection<KDSTicket>>(url + $"api/posts/{kdsCode}/tickets{since}"));
             if (response?.IsSuccess == true)
                 _cacheData.LastTicketRefresh = now;
